@@ -25,12 +25,8 @@ internal class RoadRehabilitation_OTx2017 {
         bool generateProxy = false;
         if (!File.Exists(proxyDllFilePath)) {
             generateProxy = true;
-        } else {
-            // With a library present but no template, nothing is loaded and the static fields stay
-            // null, so every later call throws NullReferenceException.
-            if(!File.Exists(templateProxyFilePath)) {
-                return;
-            }
+        } else if (File.Exists(templateProxyFilePath)) {
+            // With a library present but no template, the library is loaded as it is.
             DateTime proxyWriteTime = File.GetLastWriteTime(proxyDllFilePath);
             DateTime templateWriteTime = File.GetLastWriteTime(templateProxyFilePath);
 
@@ -92,9 +88,7 @@ internal class RoadRehabilitation_OTx2017 {
             CompilerResults cr = csc.CompileAssemblyFromSource(cp, sourceCodes);
             if (cr.Errors.HasErrors)
             {
-                // Errors.ToString() gives only the collection's type name, not the individual
-                // compiler messages.
-                throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
+                throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, System.Linq.Enumerable.Cast<CompilerError>(cr.Errors)));
             }
         }
     }
