@@ -25,8 +25,7 @@ internal class RoadRehabilitation_OTx2017 {
         bool generateProxy = false;
         if (!File.Exists(proxyDllFilePath)) {
             generateProxy = true;
-        } else if (File.Exists(templateProxyFilePath)) {
-            // With a library present but no template, the library is loaded as it is.
+        } else if (File.Exists(templateProxyFilePath)) {  // Without a template, the present library is loaded as it is.
             DateTime proxyWriteTime = File.GetLastWriteTime(proxyDllFilePath);
             DateTime templateWriteTime = File.GetLastWriteTime(templateProxyFilePath);
 
