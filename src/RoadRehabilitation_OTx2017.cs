@@ -56,8 +56,7 @@ internal class RoadRehabilitation_OTx2017 {
     }
 
     static void InitializeMethods(string dllFile) {
-                // Any load or lookup failure is swallowed; fields set before the failure keep
-                // their values and the rest stay null.
+                // A load or lookup failure is thrown on with its cause.
                 try {
                         Assembly _proxy = Assembly.LoadFrom(dllFile);
                         // The type name must match the namespace and class the template produces
@@ -69,7 +68,8 @@ internal class RoadRehabilitation_OTx2017 {
                         _GetOutputParametersMethod = _scriptClass.GetMethod("GetOutputParameters");
                         _subassemblyProxy = Activator.CreateInstance(_scriptClass);
                 }
-                catch (Exception) {
+                catch (Exception e) {
+                        throw new ApplicationException("Failed to load the proxy library " + dllFile, e);
                 }
         }
 
