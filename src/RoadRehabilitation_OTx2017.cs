@@ -41,9 +41,9 @@ internal class RoadRehabilitation_OTx2017 {
             sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "70c7cce45454478f8654eefe70ee7ea6");
             sourceCodes = sourceCodes.Replace("%Version_Proxy%", "12.0.842.0");
             string assemblyReferencesWinForm = "System.Windows.Forms.dll";
-            string assemblyReferencesSystem = "Microsoft.CSharp.dll";
-            string assemblyReferencesOthers = "System.dll";
-            string[] assembliesReferenced = { assemblyReferencesWinForm, assemblyReferencesSystem, assemblyReferencesOthers };
+            string assemblyReferencesCSharp = "Microsoft.CSharp.dll";
+            string assemblyReferencesSystem = "System.dll";
+            string[] assembliesReferenced = { assemblyReferencesWinForm, assemblyReferencesCSharp, assemblyReferencesSystem };
 
             // The old library is deleted before compiling, so a failed compile leaves no library
             // and the next load builds it again.
